@@ -294,7 +294,7 @@ namespace RenneBex
                                             hashStockProfitMargin.Clone() as Hashtable,
                                             hashStockReturnOnAssets.Clone() as Hashtable,
                                             hashStockReturnOnEquity.Clone() as Hashtable };
-                    amiThread = new Thread(() => WriteAmiBrokerData(companies, metadata)) { IsBackground = true };
+                    amiThread = new Thread(() => WriteAmiData(metadata, FeedCancelled)) { IsBackground = true };
                     amiThread.Start();
                     // The ready signal is set even if the MetaStock worker throws, so the waiting
                     // loops are never blocked forever.

@@ -1,13 +1,13 @@
 using RenneBex.objects;
-using RenneBex.zip;
-using RenneBex.utils;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
 using System.Resources;
 using Microsoft.Win32;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Drawing;
 using System.Threading;
@@ -46,8 +46,8 @@ namespace RenneBex
         private string URL_INTRADAY_REALTIME = "http://dc1.quotehost.example/feed/intraday_select.php?time={0}";
         private string URL_EOD_UPDATE = "https://portal.example/datafeed/get_eod_status.php";
         private string URL_MARKET = "https://portal.example/datafeed/market";
-        private string CACHE_URL = "https://portal.example/datafeed/cache.php";
-        private string ENDPOINT_URL = "https://portal.example/datafeed/endpoint.php";
+        private string CACHE_URL = Properties.Settings.Default.portal + "cache.php";
+        private string ENDPOINT_URL = Properties.Settings.Default.portal + "endpoint.php";
 
         private string EOD_ZIP_URL = "";
         private string INTRADAY_ZIP_URL = "";
@@ -463,6 +463,34 @@ namespace RenneBex
             }
         }
 
+        private string getUsername()
+        {
+            return Properties.Settings.Default.username;
+        }
+
+        /// <summary>
+        /// Every 30 seconds asks which session the account has now; another session's checksum
+        /// means it was signed in elsewhere, which ends this one. The loop ends after a logout.
+        /// </summary>
+        private void CheckThreadFunction()
+        {
+            while (checksum != "")
+            {
+                Thread.Sleep(30000);
+                string current = checksum;
+                if (current == "")
+                {
+                    return;
+                }
+                string reply = DownloadString(Properties.Settings.Default.portal + "check1person.php?email=" + getUsername() + "&checksum=" + current);
+                if (reply != "" && reply != current)
+                {
+                    checksum = "";
+                    this.Invoke(new Action(() => parentForm.backToParentForm(LOGIN_FROM_OTHER_IP)));
+                }
+            }
+        }
+
         private void setSavePath(string newPath)
         {
             Registry.SetValue(KEY_NAME_SAVE_PATH, KEY_NAME_NAME_SAVE_PATH, newPath);
@@ -596,9 +624,55 @@ namespace RenneBex
             if (newsList.Count > index)
             {
                 var slug = ((News)newsList[index]).slug;
-                // ".html" is added unless the slug already ends in "html", so both slug forms open
-                // the same kind of page.
-                System.Diagnostics.Process.Start(("https://portal.example/news/" + slug + (slug.EndsWith("html") ? "" : ".html")));
+                System.Diagnostics.Process.Start(NewsPage(slug));
+            }
+        }
+
+        private string NewsPage(string slug)
+        {
+            // ".html" is added unless the slug already ends in "html", so both slug forms open
+            // the same kind of page.
+            return "https://portal.example/news/" + slug + (slug.EndsWith("html") ? "" : ".html");
+        }
+
+        /// <summary>
+        /// Fetches the news list, fills the slots and pops up a newly arrived newest item; a
+        /// failed round is logged and tried again on the next one.
+        /// </summary>
+        private void getRealTimeNews()
+        {
+            while (checksum != "")
+            {
+                try
+                {
+                    JObject json = JObject.Parse(io.FeedTransfer.GetText(GET_NEWS_URL, new io.TransferPolicy { Operation = "news" }));
+                    ArrayList latest = new ArrayList();
+                    foreach (JToken item in json["data"])
+                    {
+                        latest.Add(new News(item["title"].ToString(), item["slug"].ToString(), item["create_at"].ToString()));
+                    }
+                    ArrayList previous = newsList;
+                    newsList = latest;
+                    for (int i = 0; i < newsTitleLabelList.Count; i++)
+                    {
+                        SetControlPropertyThreadSafe((Control)newsTitleLabelList[i], "Text", i < latest.Count ? ((News)latest[i]).title : "");
+                        SetControlPropertyThreadSafe((Control)newsTimeLabelList[i], "Text", i < latest.Count ? ((News)latest[i]).create : "");
+                    }
+                    if (previous.Count > 0 && latest.Count > 0 && !previous.Cast<News>().Any(n => n.slug == ((News)latest[0]).slug))
+                    {
+                        News newest = (News)latest[0];
+                        this.BeginInvoke(new Action(() =>
+                        {
+                            notiF = new NotiForm(newest.title, newest.create, NewsPage(newest.slug));
+                            notiF.Show();
+                        }));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    io.FeedLog.Error("news.failed", ex, "");
+                }
+                Thread.Sleep(180000);
             }
         }
 

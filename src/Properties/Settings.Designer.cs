@@ -36,5 +36,14 @@ namespace RenneBex.Properties {
                 this["password"] = value;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://portal.example/datafeed/")]
+        public string portal {
+            get {
+                return ((string)(this["portal"]));
+            }
+        }
     }
 }
