@@ -53,18 +53,20 @@ namespace RenneBex.Tests
 
         static Ui()
         {
+            // The UI thread must not touch this class's statics while this constructor runs.
             ManualResetEvent ready = new ManualResetEvent(false);
+            Control created = new Control();
             Thread thread = new Thread(() =>
             {
-                marshal = new Control();
-                marshal.CreateControl();
-                IntPtr handle = marshal.Handle;
+                created.CreateControl();
+                IntPtr handle = created.Handle;
                 ready.Set();
                 Application.Run();
             }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             ready.WaitOne();
+            marshal = created;
         }
 
         internal static T Run<T>(Func<T> action)
