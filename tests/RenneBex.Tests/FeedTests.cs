@@ -33,6 +33,7 @@ namespace RenneBex.Tests
         [Fact]
         public void AGenerationWritesEodIntradayM1AndMetaStockFilesAndFollowsTheRealtimeFeeds()
         {
+            Portal.Restart();
             using (Feed feed = new Feed())
             {
                 feed.Click("startButton");
@@ -98,7 +99,7 @@ namespace RenneBex.Tests
             {
                 Assert.Equal(history[file.Key], File.ReadAllBytes(file.Value).Take(28 * 6).ToArray());
             }
-            Assert.Single(File.ReadLines(Path.Combine(folder, "log.data")).Where(l => l.Contains("archive.published | kind=eod")));
+            Assert.Single(File.ReadLines(Path.Combine(folder, "log.data")), l => l.Contains("archive.published | kind=eod"));
         }
 
         [Fact]

@@ -17,25 +17,39 @@ namespace RenneBex.Tests
     /// </summary>
     internal static class Portal
     {
-        internal static readonly string Url;
+        internal static string Url;
         internal const string Email = "tester@example.com";
+        private static Process stub;
 
         static Portal()
         {
+            Properties.Settings.Default.username = Email;
+            Restart();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => stub.Kill();
+        }
+
+        /// <summary>
+        /// A fresh stand-in, which publishes today's ticks from the middle of the day again, one
+        /// a second.
+        /// </summary>
+        internal static void Restart()
+        {
+            if (stub != null)
+            {
+                stub.Kill();
+            }
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "stubs", "portal.py")))
             {
                 root = Path.GetDirectoryName(root);
             }
-            Process stub = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(root, "stubs", "portal.py") + "\" --port 0 --tick-seconds 1")
+            stub = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(root, "stubs", "portal.py") + "\" --port 0 --tick-seconds 1")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             });
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => stub.Kill();
             Url = "http://127.0.0.1:" + stub.StandardOutput.ReadLine().Split(' ')[1] + "/datafeed/";
             Properties.Settings.Default["portal"] = Url;
-            Properties.Settings.Default.username = Email;
         }
 
         internal static string Get(string page)
