@@ -9,7 +9,8 @@ time, one more every --tick-seconds, so the realtime cursors have new candles to
 login.php is the licence server: it always refuses. check1person.php answers the newest
 checksum that has checked in for the e-mail. plugin.dll is a placeholder file.
 
-Usage: python3 portal.py [--port N] [--tick-seconds S]; prints "listening <port>" once ready.
+Usage: python3 portal.py [--port N] [--tick-seconds S] [--exit-with-stdin]; prints "listening <port>"
+once ready. With --exit-with-stdin it stops when its standard input closes, i.e. with its caller.
 """
 import argparse, datetime, io, json, os, struct, sys, threading, time, zipfile
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
@@ -247,7 +248,10 @@ if __name__ == "__main__":
     parser = argparse.ArgumentParser()
     parser.add_argument("--port", type=int, default=8765)
     parser.add_argument("--tick-seconds", type=float, default=2)
+    parser.add_argument("--exit-with-stdin", action="store_true")
     ARGS = parser.parse_args()
+    if ARGS.exit_with_stdin:
+        threading.Thread(target=lambda: (sys.stdin.read(), os._exit(0)), daemon=True).start()
     server = ThreadingHTTPServer(("127.0.0.1", ARGS.port), Portal)
     print("listening %d" % server.server_address[1], flush=True)
     server.serve_forever()

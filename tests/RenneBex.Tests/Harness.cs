@@ -25,7 +25,6 @@ namespace RenneBex.Tests
         {
             Properties.Settings.Default.username = Email;
             Restart();
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => stub.Kill();
         }
 
         /// <summary>
@@ -43,10 +42,11 @@ namespace RenneBex.Tests
             {
                 root = Path.GetDirectoryName(root);
             }
-            stub = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(root, "stubs", "portal.py") + "\" --port 0 --tick-seconds 1")
+            stub = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(root, "stubs", "portal.py") + "\" --port 0 --tick-seconds 1 --exit-with-stdin")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
+                RedirectStandardInput = true,
             });
             Url = "http://127.0.0.1:" + stub.StandardOutput.ReadLine().Split(' ')[1] + "/datafeed/";
             Properties.Settings.Default["portal"] = Url;
