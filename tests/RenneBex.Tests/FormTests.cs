@@ -84,6 +84,20 @@ namespace RenneBex.Tests
         }
 
         [Fact]
+        public void TheFeedWindowOpensWithTheAccountTheSavedFolderAndTwentyNewsSlots()
+        {
+            using (Feed feed = new Feed())
+            {
+                Assert.Equal("Người Thử", Ui.Text(Ui.Control<Label>(feed.Form, "nameTB")));
+                Assert.Equal("Tài khoản là VIP tới 01/01/2030", Ui.Text(Ui.Control<Label>(feed.Form, "vipTB")));
+                Assert.Equal("1.9902", Ui.Text(Ui.Control<Label>(feed.Form, "versionLB")));
+                Assert.Equal(feed.Folder, Ui.Text(Ui.Control<TextBox>(feed.Form, "folderPathTextBox")));
+                Assert.Equal(20, Ui.Field<ArrayList>(feed.Form, "newsTitleLabelList").Count);
+                Assert.True(File.Exists(Path.Combine(feed.Folder, "log.data")));
+            }
+        }
+
+        [Fact]
         public void NewsSlotsHoldThePortalsNewsAndOpenTheirPages()
         {
             using (Feed feed = new Feed())
