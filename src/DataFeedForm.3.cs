@@ -80,8 +80,9 @@ namespace RenneBex
                 // saving the database.
                 trader.SaveDatabase();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                io.FeedLog.Error("worker.failed", ex, "worker=ami");
             }
         }
     }

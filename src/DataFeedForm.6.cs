@@ -128,9 +128,9 @@ namespace RenneBex
                                         // dotLength 2 and n 100, so both prices are compared in
                                         // hundredths.
                                         int dotLength = 0;
-                                        if (priceVN.close.ToString().Contains("."))
+                                        if (priceVN.close.ToString(System.Globalization.CultureInfo.InvariantCulture).Contains("."))
                                         {
-                                            dotLength = priceVN.close.ToString().Length - priceVN.close.ToString().IndexOf(".") - 1;
+                                            dotLength = priceVN.close.ToString(System.Globalization.CultureInfo.InvariantCulture).Length - priceVN.close.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf(".") - 1;
                                         }
                                         int n = (int)Math.Pow(10, dotLength);
                                         if ((int)Math.Round(n * price2) == (int)Math.Round(n * priceVN.close))

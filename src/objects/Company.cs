@@ -51,6 +51,7 @@ namespace RenneBex.objects
                 this.intradayPath = "forex_commondity";
             }
             this.company = company;
+            this.stock_exchange_company_id = stock_exchange_company_id;
         }
     }
 }

@@ -51,6 +51,9 @@ namespace RenneBex.Tests
                 }
 
                 RenneBex.objects.Company acb = Ui.Field<System.Collections.Generic.List<RenneBex.objects.Company>>(feed.Form, "companies").Single(c => c.symbol == "ACB");
+                Assert.Equal("0", acb.stock_exchange_company_id);
+                // AmiBroker cannot be started here; its writer logs that instead of failing silently.
+                Assert.Contains(File.ReadLines(Path.Combine(feed.Folder, "log.data")), l => l.Contains("worker.failed") && l.Contains("worker=ami"));
                 string intraday = Path.Combine(ami, "intraday", acb.intradayPath, "F" + acb.intradayFileNumber + ".DAT");
                 PriceFileResult ticks = PriceHistory.Inspect(intraday, 4, true);
                 Assert.True(File.Exists(Path.Combine(ami, "intraday", acb.intradayPath, "MASTER")));
@@ -80,17 +83,26 @@ namespace RenneBex.Tests
             }
             string ami = Path.Combine(folder, "AmiBroker");
             var files = XMasterRecords(ami).ToDictionary(r => r.symbol, r => Path.Combine(ami, "F" + r.number + ".MWD"));
-            // The close of FPT's last history row (the row before today's) no longer agrees with the portal.
+            // The close of FPT's last history row (the row before today's) differs from the portal's 135.1
+            // in its decimals only, and the next generation runs under a culture with a decimal comma.
             byte[] fpt = File.ReadAllBytes(files["FPT"]);
-            Array.Copy(RenneBex.encrypt.CommonFunction.ConvertFloatToMbf4(99f), 0, fpt, fpt.Length - 28 - 12, 4);
+            Array.Copy(RenneBex.encrypt.CommonFunction.ConvertFloatToMbf4(135.2f), 0, fpt, fpt.Length - 28 - 12, 4);
             File.WriteAllBytes(files["FPT"], fpt);
             var history = files.ToDictionary(f => f.Key, f => File.ReadAllBytes(f.Value).Take(28 * 6).ToArray());
 
-            using (Feed second = new Feed(folder))
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("vi-VN");
+            try
             {
-                second.Click("startButton");
-                WaitForRealtime(second);
-                Ui.Wait(() => PriceHistory.Inspect(files["FPT"], 7, false).Count == 6, 20, "today's FPT row");
+                using (Feed second = new Feed(folder))
+                {
+                    second.Click("startButton");
+                    WaitForRealtime(second);
+                    Ui.Wait(() => PriceHistory.Inspect(files["FPT"], 7, false).Count == 6, 20, "today's FPT row");
+                }
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
             }
             Assert.Equal(new[] { "FPT.MWD" }, Directory.GetFiles(Path.Combine(ami, "temp", "eod-refresh")).Select(Path.GetFileName));
             float close = RenneBex.encrypt.CommonFunction.ConvertMbf4ToFloat(File.ReadAllBytes(files["FPT"]).Skip(28 * 5 + 16).Take(4).ToArray(), 12);
