@@ -349,12 +349,14 @@ namespace RenneBex
                 {
                     FeedLog.Info("generation.stopping", "generation=" + activeGeneration.ToString() + " folderChanged=" + changedPath.ToString() + " loggedOut=" + (checksum == "").ToString());
                     // Stopping is signalled before the joins, so the workers leave their loops and
-                    // both joins can return before the next generation reuses the shared fields.
+                    // all three joins can return before the next generation reuses the shared fields.
                     generationStopped = true;
                     if (intradayThread != null) intradayThread.Join();
                     if (metaStockThread != null) metaStockThread.Join();
+                    if (amiThread != null) amiThread.Join();
                     intradayThread = null;
                     metaStockThread = null;
+                    amiThread = null;
                     FeedLog.Info("generation.stopped", "generation=" + activeGeneration.ToString());
                 }
 

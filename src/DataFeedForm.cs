@@ -385,7 +385,7 @@ namespace RenneBex
                 base.WndProc(ref m);
                 if ((int)m.Result == 0x1)
                 {
-                    var vPoint = new Point(m.LParam.ToInt32());
+                    var vPoint = new Point(unchecked((int)m.LParam.ToInt64()));
 
                     var vPadding = 10;
                     vPoint = PointToClient(vPoint);

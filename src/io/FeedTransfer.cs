@@ -84,6 +84,7 @@ namespace RenneBex.io
                 catch (Exception ex) when (Retryable(ex) || ex is WebException)
                 {
                     string reason = Failure(ex);
+                    bool retryable = Retryable(ex);
                     WebException web = ex as WebException;
                     // Linear backoff capped at 30 s: with RetryDelayMs 2000, attempt 3 waits 6000
                     // ms and attempt 20 waits 30000 ms.
@@ -105,7 +106,7 @@ namespace RenneBex.io
                     }
                     // Callers only ever see IOException from a failed transfer, with the reason
                     // text from Failure.
-                    if (!Retryable(ex) || attempt >= policy.Attempts)
+                    if (!retryable || attempt >= policy.Attempts)
                     {
                         FeedLog.Error("transfer.failed", ex, context + " attempts=" + attempt + " elapsedMs=" + total.ElapsedMilliseconds + " reason=" + reason);
                         throw new IOException("Transfer failed after " + attempt + " attempts: " + reason + ".");
