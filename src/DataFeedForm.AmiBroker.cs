@@ -16,20 +16,20 @@ namespace RenneBex
         private void WriteAmiData(Hashtable[] metadata, Func<bool> cancelled)
         {
             // metadata needs at least 12 tables, all keyed by lowercased, trimmed ticker. Fields
-            // are filled by index, not by variable name. For example, index 8 sets FullName and
-            // index 0 sets BookValuePerShare.
-            var nameMap = metadata[0];
-            var displayNameMap = metadata[1];
-            var fullNameMap = metadata[2];
-            var tickerMap = metadata[3];
-            var descriptionMap = metadata[4];
-            var opinionMap = metadata[5];
-            var offeringMap = metadata[6];
-            var tickerSymbolMap = metadata[7];
-            var epsMap = metadata[8];
-            var epsNextQuarterMap = metadata[9];
-            var epsNextYearMap = metadata[10];
-            var profitMarginMap = metadata[11];
+            // are filled by index. For example, index 8 sets FullName and index 0 sets
+            // BookValuePerShare.
+            var bookValuePerShareMap = metadata[0];
+            var epsMap = metadata[1];
+            var epsEstCurrentYearMap = metadata[2];
+            var epsEstNextQuarterMap = metadata[3];
+            var epsEstNextYearMap = metadata[4];
+            var marketIdMap = metadata[5];
+            var forwardEpsMap = metadata[6];
+            var icbMap = metadata[7];
+            var fullNameMap = metadata[8];
+            var profitMarginMap = metadata[9];
+            var returnOnAssetsMap = metadata[10];
+            var returnOnEquityMap = metadata[11];
             try
             {
                 // Checked before starting the COM application, so an early cancel launches
@@ -47,10 +47,10 @@ namespace RenneBex
                 if (cancelled()) return;
                 dynamic stocks = trader.Stocks;
                 dynamic markets = trader.Markets;
-                string[] mask = DownloadString(URL_MARKET).Split('|');
+                string[] marketNames = DownloadString(URL_MARKET).Split('|');
                 // Segment i of the downloaded text names market i, so the order of the segments
                 // must match the market IDs.
-                for (int i = 0; i < mask.Length; i++) markets[i].Name = mask[i];
+                for (int i = 0; i < marketNames.Length; i++) markets[i].Name = marketNames[i];
 
                 int count = stocks.Count;
                 for (int z = 0; z < count; z++)
@@ -59,21 +59,21 @@ namespace RenneBex
                     // Only tickers with an entry in metadata[5] are touched, and its value must
                     // parse as an int. A non-numeric value throws, which skips the save, so no
                     // changes are stored.
-                    if (opinionMap.ContainsKey(stocks[z].Ticker.ToLower().Trim()))
+                    if (marketIdMap.ContainsKey(stocks[z].Ticker.ToLower().Trim()))
                     {
                         // The other fields are written only after MarketID has been set.
-                        stocks[z].MarketID = int.Parse(opinionMap[stocks[z].Ticker.ToLower().Trim()]);
-                        if (tickerSymbolMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].ICB = tickerSymbolMap[stocks[z].Ticker.ToLower().Trim()];
-                        if (epsMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].FullName = epsMap[stocks[z].Ticker.ToLower().Trim()];
-                        if (nameMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].BookValuePerShare = nameMap[stocks[z].Ticker.ToLower().Trim()];
-                        if (offeringMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].ForwardEPS = offeringMap[stocks[z].Ticker.ToLower().Trim()];
-                        if (displayNameMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].EPS = displayNameMap[stocks[z].Ticker.ToLower().Trim()];
-                        if (fullNameMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].EPSEstCurrentYear = fullNameMap[stocks[z].Ticker.ToLower().Trim()];
-                        if (descriptionMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].EPSEstNextYear = descriptionMap[stocks[z].Ticker.ToLower().Trim()];
-                        if (tickerMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].EPSEstNextQuarter = tickerMap[stocks[z].Ticker.ToLower().Trim()];
-                        if (epsNextQuarterMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].ProfitMargin = epsNextQuarterMap[stocks[z].Ticker.ToLower().Trim()];
-                        if (epsNextYearMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].ReturnOnAssets = epsNextYearMap[stocks[z].Ticker.ToLower().Trim()];
-                        if (profitMarginMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].ReturnOnEquity = profitMarginMap[stocks[z].Ticker.ToLower().Trim()];
+                        stocks[z].MarketID = int.Parse(marketIdMap[stocks[z].Ticker.ToLower().Trim()]);
+                        if (icbMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].ICB = icbMap[stocks[z].Ticker.ToLower().Trim()];
+                        if (fullNameMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].FullName = fullNameMap[stocks[z].Ticker.ToLower().Trim()];
+                        if (bookValuePerShareMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].BookValuePerShare = bookValuePerShareMap[stocks[z].Ticker.ToLower().Trim()];
+                        if (forwardEpsMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].ForwardEPS = forwardEpsMap[stocks[z].Ticker.ToLower().Trim()];
+                        if (epsMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].EPS = epsMap[stocks[z].Ticker.ToLower().Trim()];
+                        if (epsEstCurrentYearMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].EPSEstCurrentYear = epsEstCurrentYearMap[stocks[z].Ticker.ToLower().Trim()];
+                        if (epsEstNextYearMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].EPSEstNextYear = epsEstNextYearMap[stocks[z].Ticker.ToLower().Trim()];
+                        if (epsEstNextQuarterMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].EPSEstNextQuarter = epsEstNextQuarterMap[stocks[z].Ticker.ToLower().Trim()];
+                        if (profitMarginMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].ProfitMargin = profitMarginMap[stocks[z].Ticker.ToLower().Trim()];
+                        if (returnOnAssetsMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].ReturnOnAssets = returnOnAssetsMap[stocks[z].Ticker.ToLower().Trim()];
+                        if (returnOnEquityMap.ContainsKey(stocks[z].Ticker.ToLower().Trim())) stocks[z].ReturnOnEquity = returnOnEquityMap[stocks[z].Ticker.ToLower().Trim()];
                     }
                 }
                 // Reached only when the loop finishes. Cancelling or any exception returns without
