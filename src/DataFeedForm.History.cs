@@ -96,8 +96,8 @@ namespace RenneBex
                             // The record's date field holds the date minus 19000000; adding
                             // 19000000 back gives a yyyyMMdd value comparable with the vendor's.
                             // For 20240315 the file stores 1240315.
-                            dateOfLove = (int)CommonFunction.ConvertMbf4ToFloat(CommonFunction.readBytesFromFiles(filePath, 4, (int)(fileLength - 28 * 1L)), 11);
-                            price = CommonFunction.ConvertMbf4ToFloat(CommonFunction.readBytesFromFiles(filePath, 4, (int)(fileLength - 12 * 1L)), 12, item.symbol);
+                            dateOfLove = (int)CommonFunction.ConvertMbf4ToFloat(CommonFunction.readBytesFromFiles(filePath, 4, (int)(fileLength - 28)), 11);
+                            price = CommonFunction.ConvertMbf4ToFloat(CommonFunction.readBytesFromFiles(filePath, 4, (int)(fileLength - 12)), 12, item.symbol);
                             if (dateOfLove + 19000000 == priceVN.dateOfLove)
                             {
                                 if ((int)Math.Round(price * 100) == (int)Math.Round(priceVN.close * 100))
@@ -119,8 +119,8 @@ namespace RenneBex
                                 // still count as balanced.
                                 if (fileLength >= 56)
                                 {
-                                    dateOfLove = (int)CommonFunction.ConvertMbf4ToFloat(CommonFunction.readBytesFromFiles(filePath, 4, (int)(fileLength - 28 * 1L - 28 * 1L)), 13);
-                                    price2 = CommonFunction.ConvertMbf4ToFloat(CommonFunction.readBytesFromFiles(filePath, 4, (int)(fileLength - 12 * 1L - 28 * 1L)), 14);
+                                    dateOfLove = (int)CommonFunction.ConvertMbf4ToFloat(CommonFunction.readBytesFromFiles(filePath, 4, (int)(fileLength - 28 - 28)), 13);
+                                    price2 = CommonFunction.ConvertMbf4ToFloat(CommonFunction.readBytesFromFiles(filePath, 4, (int)(fileLength - 12 - 28)), 14);
                                     if (dateOfLove + 19000000 == priceVN.dateOfLove)
                                     {
                                         // Precision here comes from the decimal places in the

@@ -205,36 +205,26 @@ namespace RenneBex
                     "operation=config-endpoints expectedParts=14 actualParts=" + endpoint_sp.Length);
                 throw new InvalidDataException("Invalid endpoint configuration; see " + FILE_LOG);
             }
-            var company_name_url = endpoint_sp[0];
-            COMPANY_NAME_URL = company_name_url;
-            var common_name_url = endpoint_sp[3];
-            COMMONDITY_NAME_URL = common_name_url;
+            COMPANY_NAME_URL = endpoint_sp[0];
+            COMMONDITY_NAME_URL = endpoint_sp[3];
 
-            var cw_name_url = endpoint_sp[4];
-            CW_NAME_URL = cw_name_url;
+            CW_NAME_URL = endpoint_sp[4];
 
-            var phaisinh_name_url = endpoint_sp[5];
-            PHAISINH_NAME_URL = phaisinh_name_url;
+            PHAISINH_NAME_URL = endpoint_sp[5];
 
-            var news_url = endpoint_sp[6];
-            GET_NEWS_URL = news_url;
+            GET_NEWS_URL = endpoint_sp[6];
 
             // The email is appended with "&", so part 7 must already contain a query string.
-            var intraday_url = endpoint_sp[7] + "&email=" + getUsername();
-            URL_INTRADAY_REALTIME = intraday_url;
+            URL_INTRADAY_REALTIME = endpoint_sp[7] + "&email=" + getUsername();
 
-            var eod_last_update_url = endpoint_sp[9];
-            URL_EOD_UPDATE = eod_last_update_url;
+            URL_EOD_UPDATE = endpoint_sp[9];
 
             // Trim removes whitespace or a trailing newline around the last parts of the reply
             // before parameters are appended.
-            var eod_realtime_url = endpoint_sp[11].Trim() + "&v=" + LoginForm.version + "&email=" + getUsername();
-            URL_EOD_REALTIME = eod_realtime_url;
+            URL_EOD_REALTIME = endpoint_sp[11].Trim() + "&v=" + LoginForm.version + "&email=" + getUsername();
 
-            var market_full_url = endpoint_sp[12];
-            URL_MARKET = market_full_url;
-            var m1_realtime_url = endpoint_sp[13].Trim() + "&v=" + LoginForm.version + "&email=" + getUsername();
-            URL_M1_REALTIME = m1_realtime_url;
+            URL_MARKET = endpoint_sp[12];
+            URL_M1_REALTIME = endpoint_sp[13].Trim() + "&v=" + LoginForm.version + "&email=" + getUsername();
 
             //INIT
             KEY_NAME = KEY_NAME + version;
@@ -403,7 +393,7 @@ namespace RenneBex
                             m.Result = (IntPtr)10;
                         else if (vPoint.X >= (Size.Width - vPadding))
                             m.Result = (IntPtr)11;
-                        else m.Result = (IntPtr)2;
+                        else m.Result = (IntPtr)HT_CAPTION;
                     }
                     else
                     {
@@ -500,8 +490,7 @@ namespace RenneBex
         {
             try
             {
-                var username = (string)Registry.GetValue(KEY_NAME_SAVE_PATH, KEY_NAME_NAME_SAVE_PATH, "");
-                return username;
+                return (string)Registry.GetValue(KEY_NAME_SAVE_PATH, KEY_NAME_NAME_SAVE_PATH, "");
             }
             catch (Exception e)
             {

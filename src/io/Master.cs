@@ -201,7 +201,7 @@ namespace RenneBex.io
             Directory.CreateDirectory(Path.GetDirectoryName(filePath));
             long len = File.Exists(filePath) ? new FileInfo(filePath).Length : 0;
             buffer[pointer++] = (byte)(company.intradayFileNumber);
-            buffer[pointer++] = (byte)101;
+            buffer[pointer++] = 101;
             buffer[pointer++] = 0;
             buffer[pointer++] = (byte)(numberOfFields * 4);
             buffer[pointer++] = (byte)(numberOfFields);
@@ -242,7 +242,7 @@ namespace RenneBex.io
             Array.Copy(bytesSymbole, 0, buffer, pointer, 16 - 2);
             pointer += 16 - 2;
             buffer[pointer++] = 0;
-            buffer[pointer++] = (byte)42;
+            buffer[pointer++] = 42;
             buffer[pointer++] = 0;
         }
 

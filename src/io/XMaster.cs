@@ -70,7 +70,7 @@ namespace RenneBex.io
             {
                 Company item = companies[i];
                 poiter = (i + 1) * 150;
-                num[poiter] = (byte)1;
+                num[poiter] = 1;
                 Array.Copy(CommonFunction.FillString(item.symbol, 15, 32), 0, num, poiter + 1, 15);
                 Array.Copy(CommonFunction.FillString(item.company, 46, 32), 0, num, poiter + 16, 46);
                 num[poiter + 62] = 68;
