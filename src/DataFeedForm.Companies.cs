@@ -36,65 +36,65 @@ namespace RenneBex
             hashStockReturnOnEquity.Clear();
             List<Company> listCompany = new List<Company>();
             dynamic jsonCompanyName = JObject.Parse(FeedTransfer.GetText(COMPANY_NAME_URL, new TransferPolicy { Operation = "companies-stock" }, FeedCancelled));
-            int totalCount = 0;
+            int index = 0;
             // Loops on the service's totalCount, not the array length; if totalCount exceeds the
             // entries in data, indexing throws.
-            while (totalCount < int.Parse(jsonCompanyName.totalCount.ToString()))
+            while (index < int.Parse(jsonCompanyName.totalCount.ToString()))
             {
-                string compID = jsonCompanyName["data"][totalCount]["id"].ToString();
+                string compID = jsonCompanyName["data"][index]["id"].ToString();
                 // The id must be an integer or int.Parse throws; it also drives the file number
                 // below.
                 int eodNo = int.Parse(compID);
-                string ticker = jsonCompanyName["data"][totalCount]["symbol"].ToString();
-                string symbol = jsonCompanyName["data"][totalCount]["company"].ToString();
-                string company = jsonCompanyName["data"][totalCount]["stock_exchange_company_id"].ToString();
+                string ticker = jsonCompanyName["data"][index]["symbol"].ToString();
+                string name = jsonCompanyName["data"][index]["company"].ToString();
+                string exchange = jsonCompanyName["data"][index]["stock_exchange_company_id"].ToString();
 
                 //stock_exchange_company_id
-                hashStockExchange.Add(ticker.ToLower().Trim(), company);
+                hashStockExchange.Add(ticker.ToLower().Trim(), exchange);
                 // gan PE/EPS/.. vao các CP
-                hashStockIcb.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][totalCount]["icb"].ToString());
-                // Holds the same "company" field as symbol.
-                hashStockName.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][totalCount]["company"].ToString());
+                hashStockIcb.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][index]["icb"].ToString());
+                // Holds the same "company" field as name.
+                hashStockName.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][index]["company"].ToString());
                 // add bo sung de chi so PE/EPS/...
-                hashStockBookValuePerShare.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][totalCount]["BookValuePerShare"].ToString());
-                hashStockForwardEPS.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][totalCount]["ForwardEPS"].ToString());
-                hashStockEPS.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][totalCount]["EPS"].ToString());
-                hashStockEPSEstCurrentYear.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][totalCount]["EPSEstCurrentYear"].ToString());
-                hashStockEPSEstNextYear.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][totalCount]["EPSEstNextYear"].ToString());
-                hashStockEPSEstNextQuarter.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][totalCount]["EPSEstNextQuarter"].ToString());
-                hashStockProfitMargin.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][totalCount]["ProfitMargin"].ToString());
-                hashStockReturnOnAssets.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][totalCount]["ReturnOnAssets"].ToString());
-                hashStockReturnOnEquity.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][totalCount]["ReturnOnEquity"].ToString());
+                hashStockBookValuePerShare.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][index]["BookValuePerShare"].ToString());
+                hashStockForwardEPS.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][index]["ForwardEPS"].ToString());
+                hashStockEPS.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][index]["EPS"].ToString());
+                hashStockEPSEstCurrentYear.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][index]["EPSEstCurrentYear"].ToString());
+                hashStockEPSEstNextYear.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][index]["EPSEstNextYear"].ToString());
+                hashStockEPSEstNextQuarter.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][index]["EPSEstNextQuarter"].ToString());
+                hashStockProfitMargin.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][index]["ProfitMargin"].ToString());
+                hashStockReturnOnAssets.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][index]["ReturnOnAssets"].ToString());
+                hashStockReturnOnEquity.Add(ticker.ToLower().Trim(), jsonCompanyName["data"][index]["ReturnOnEquity"].ToString());
 
-                Company comp = new Company(compID, ticker, symbol, company, false,false,false);
+                Company comp = new Company(compID, ticker, name, exchange, false,false,false);
                 // Ids above 100000 map into a band from 3000, e.g. 100050 becomes 3050; others
                 // shift by 256, e.g. 12 becomes 268.
                 if (eodNo > 100000) comp.eodfileNumber = eodNo - 100000 + 3000;
                 else comp.eodfileNumber = eodNo + 256;
                 listCompany.Add(comp);
-                totalCount++;
+                index++;
             }
 
 
 
                 //LIST COMMODITY
                 dynamic jsonCommodityName = JObject.Parse(FeedTransfer.GetText(COMMONDITY_NAME_URL, new TransferPolicy { Operation = "companies-commodities" }, FeedCancelled));
-            totalCount = 0;
-            while (totalCount < int.Parse(jsonCommodityName.totalCount.ToString()))
+            index = 0;
+            while (index < int.Parse(jsonCommodityName.totalCount.ToString()))
             {
                 // Commodity file numbers are 4000 + id, e.g. id 7 becomes 4007.
-                string compID = jsonCommodityName["data"][totalCount]["id"].ToString();
+                string compID = jsonCommodityName["data"][index]["id"].ToString();
                 int eodNo = int.Parse(compID);
                 // The "^" prefix keeps commodity keys apart from stock tickers sharing the same
                 // symbol.
-                string ticker = "^" + jsonCommodityName["data"][totalCount]["symbol"].ToString();
-                string symbol = jsonCommodityName["data"][totalCount]["company"].ToString();
-                string company = "5";
+                string ticker = "^" + jsonCommodityName["data"][index]["symbol"].ToString();
+                string name = jsonCommodityName["data"][index]["company"].ToString();
+                string exchange = "5";
                 hashStockExchange.Add(ticker.ToLower().Trim(), "5");
-                Company comp = new Company(compID, ticker, symbol, company, true,false, false);
+                Company comp = new Company(compID, ticker, name, exchange, true,false, false);
                 comp.eodfileNumber = 4000 + eodNo;
                 listCompany.Add(comp);
-                totalCount++;
+                index++;
             }
 
             // COVERED WARRANT
@@ -107,9 +107,9 @@ namespace RenneBex
             {
                 string compID = (200000 + i).ToString();
                 string ticker = listCWName[i];
-                string symbol = listCWName[i];
-                string company = "6";
-                Company comp = new Company(compID, ticker, symbol, company, false,true, false);
+                string name = listCWName[i];
+                string exchange = "6";
+                Company comp = new Company(compID, ticker, name, exchange, false,true, false);
 
 
                 hashStockExchange.Add(ticker.ToLower().Trim(), "6");
@@ -126,9 +126,9 @@ namespace RenneBex
             {
                 string compID = (300000 + i).ToString();
                 string ticker = listTDName[i];
-                string symbol = listTDName[i];
-                string company = "7";
-                Company comp = new Company(compID, ticker, symbol, company, false,false, true);
+                string name = listTDName[i];
+                string exchange = "7";
+                Company comp = new Company(compID, ticker, name, exchange, false,false, true);
 
                 hashStockExchange.Add(ticker.ToLower().Trim(), "7");
                 comp.eodfileNumber = 6000 + i;
