@@ -266,13 +266,13 @@ namespace RenneBex
                     foreach (string row in DownloadString(URL_EOD_UPDATE).Split(';'))
                     {
                         string[] p = row.Trim().Split('|');
-                        int epoch; float close;
+                        int date; float close;
                         // Rows that do not have exactly four fields, or whose numbers fail to
                         // parse, are skipped. The close price is parsed with the invariant
                         // culture, so a decimal point reads the same on every system locale.
-                        if (p.Length == 4 && int.TryParse(p[1], out epoch) && float.TryParse(p[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out close))
+                        if (p.Length == 4 && int.TryParse(p[1], out date) && float.TryParse(p[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out close))
                         {
-                            dcPrices[p[0]] = new DCPrice(epoch, close, p[3]);
+                            dcPrices[p[0]] = new DCPrice(date, close, p[3]);
                         }
                     }
                     if (FeedCancelled())

@@ -86,7 +86,7 @@ namespace RenneBex
                     if (File.Exists(filePath))
                     {
                         long fileLength = new FileInfo(filePath).Length;
-                        int dateOfLove = 0;
+                        int date = 0;
                         float price = 0, price2 = 0;
                         // Files are read as 28-byte records, so a length that is not a whole
                         // number of records, or shorter than two records, is skipped and never
@@ -96,9 +96,9 @@ namespace RenneBex
                             // The record's date field holds the date minus 19000000; adding
                             // 19000000 back gives a yyyyMMdd value comparable with the vendor's.
                             // For 20240315 the file stores 1240315.
-                            dateOfLove = (int)CommonFunction.ConvertMbf4ToFloat(CommonFunction.readBytesFromFiles(filePath, 4, (int)(fileLength - 28)), 11);
+                            date = (int)CommonFunction.ConvertMbf4ToFloat(CommonFunction.readBytesFromFiles(filePath, 4, (int)(fileLength - 28)), 11);
                             price = CommonFunction.ConvertMbf4ToFloat(CommonFunction.readBytesFromFiles(filePath, 4, (int)(fileLength - 12)), 12, item.symbol);
-                            if (dateOfLove + 19000000 == priceVN.dateOfLove)
+                            if (date + 19000000 == priceVN.date)
                             {
                                 if ((int)Math.Round(price * 100) == (int)Math.Round(priceVN.close * 100))
                                 {
@@ -119,9 +119,9 @@ namespace RenneBex
                                 // still count as balanced.
                                 if (fileLength >= 56)
                                 {
-                                    dateOfLove = (int)CommonFunction.ConvertMbf4ToFloat(CommonFunction.readBytesFromFiles(filePath, 4, (int)(fileLength - 28 - 28)), 13);
+                                    date = (int)CommonFunction.ConvertMbf4ToFloat(CommonFunction.readBytesFromFiles(filePath, 4, (int)(fileLength - 28 - 28)), 13);
                                     price2 = CommonFunction.ConvertMbf4ToFloat(CommonFunction.readBytesFromFiles(filePath, 4, (int)(fileLength - 12 - 28)), 14);
-                                    if (dateOfLove + 19000000 == priceVN.dateOfLove)
+                                    if (date + 19000000 == priceVN.date)
                                     {
                                         // Precision here comes from the decimal places in the
                                         // vendor close's string form. A close of 12.35 gives
@@ -289,15 +289,15 @@ namespace RenneBex
             {
                 string source = DataFileIO.HistorySource(
                     Path.Combine(folderPath, "temp", "m1"), company.symbol, ".DAT");
-                string testPath = Path.Combine(folderPath, "m1",
+                string outputPath = Path.Combine(folderPath, "m1",
                     company.intradayPath, "F" + company.intradayFileNumber + ".DAT");
                 if (!File.Exists(source))
                 {   // Transactional replay: never truncate an existing minute file.
                     FeedLog.Warn("history.missing", "symbol=" + company.symbol + " source=" + source + " existing price file retained");
                     return false;
                 }
-                PriceFileResult restored = PriceHistory.Restore(source, testPath, 7, true);
-                PriceHistory.Master(Path.Combine(Path.GetDirectoryName(testPath), "MASTER"),
+                PriceFileResult restored = PriceHistory.Restore(source, outputPath, 7, true);
+                PriceHistory.Master(Path.Combine(Path.GetDirectoryName(outputPath), "MASTER"),
                     company.symbol, restored, 7);
                 // The offset and time cursor are reset to the restored file's end, so later live
                 // minute bars append after the snapshot.
@@ -357,8 +357,8 @@ namespace RenneBex
                             // below still requires a non-negative file number.
                             if (!string.IsNullOrEmpty(product.eodMetastockPath))
                             {
-                                PriceFileResult home = PriceHistory.Upsert(product.eodMetastockPath, 7, false, snapshot);
-                                PriceHistory.Master(Path.Combine(Path.GetDirectoryName(product.eodMetastockPath), "MASTER"), product.symbol, home, 7);
+                                PriceFileResult metastock = PriceHistory.Upsert(product.eodMetastockPath, 7, false, snapshot);
+                                PriceHistory.Master(Path.Combine(Path.GetDirectoryName(product.eodMetastockPath), "MASTER"), product.symbol, metastock, 7);
                             }
                             if (product.eodfileNumber < 0) throw new InvalidDataException("Missing EOD file number.");
                             PriceFileResult eod = PriceHistory.Upsert(Path.Combine(folderPath, "F" + product.eodfileNumber + ".MWD"), 7, false, snapshot);

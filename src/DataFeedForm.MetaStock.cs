@@ -43,12 +43,12 @@ namespace RenneBex
 
             try
             {
-                string emergingMasterPath = Path.Combine(generationRoot, "MetaStock", "EOD");
+                string eodMasterPath = Path.Combine(generationRoot, "MetaStock", "EOD");
                 string intradayMasterPath = Path.Combine(generationRoot, "MetaStock", "Intraday");
                 // Either subfolder may be absent, and that one is then skipped without error.
-                if (Directory.Exists(emergingMasterPath))
+                if (Directory.Exists(eodMasterPath))
                 {
-                    foreach (string masterFile in Directory.EnumerateFiles(emergingMasterPath, "MASTER"
+                    foreach (string masterFile in Directory.EnumerateFiles(eodMasterPath, "MASTER"
                         , SearchOption.AllDirectories))
                     {
                         // The flag is true for files under EOD and false for those under Intraday;

@@ -60,9 +60,9 @@ namespace RenneBex.io
         private static DirectoryMap ReadDirectory(string root, string name)
         {
             DirectoryMap result = new DirectoryMap { Name = name };
-            foreach (string publisher in new[] { "intraday", "m1" })
+            foreach (string stream in new[] { "intraday", "m1" })
             {
-                string folder = Path.Combine(root, publisher, name);
+                string folder = Path.Combine(root, stream, name);
                 string path = Path.Combine(folder, "MASTER");
                 if (File.Exists(path)) using (FileStream file = DataFileIO.OpenRead(path))
                 {
@@ -72,7 +72,7 @@ namespace RenneBex.io
                     // one-byte file number caps it at 255 records, so 53 * 256 bytes is the
                     // largest accepted length.
                     if (file.Length < 53 || file.Length % 53 != 0 || file.Length / 53 - 1 > 255)
-                        throw new InvalidDataException("Invalid MASTER length in " + publisher + "/" + name);
+                        throw new InvalidDataException("Invalid MASTER length in " + stream + "/" + name);
                     HashSet<int> numbers = new HashSet<int>();
                     HashSet<string> symbols = new HashSet<string>();
                     for (long pos = 53; pos < file.Length; pos += 53)
@@ -85,7 +85,7 @@ namespace RenneBex.io
                         if (number == 0 || symbol.Length == 0 || !numbers.Add(number) || !symbols.Add(symbol)
                             || (result.Symbols.TryGetValue(symbol, out int previous) && previous != number)
                             || result.Symbols.Any(pair => pair.Value == number && pair.Key != symbol))
-                            throw new InvalidDataException("Conflicting MASTER mappings in " + publisher + "/" + name + "; price files retained.");
+                            throw new InvalidDataException("Conflicting MASTER mappings in " + stream + "/" + name + "; price files retained.");
                         result.Symbols[symbol] = number; result.Used.Add(number);
                     }
                     }
@@ -119,10 +119,10 @@ namespace RenneBex.io
             foreach (string baseName in BaseGroups)
             {
                 HashSet<string> directories = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { baseName };
-                foreach (string publisher in new[] { "intraday", "m1" })
+                foreach (string stream in new[] { "intraday", "m1" })
                 {
-                    string publisherRoot = Path.Combine(root, publisher); if (!Directory.Exists(publisherRoot)) continue;
-                    foreach (string folder in Directory.GetDirectories(publisherRoot))
+                    string streamRoot = Path.Combine(root, stream); if (!Directory.Exists(streamRoot)) continue;
+                    foreach (string folder in Directory.GetDirectories(streamRoot))
                     {
                         string n = Path.GetFileName(folder).ToLowerInvariant();
                         // Only folders that parse as a shard of this group are read; other names
@@ -181,13 +181,13 @@ namespace RenneBex.io
                         }).ToList();
                 // Field count 4 is written to the intraday copy and 7 to the m1 copy; the same map
                 // serves both.
-                foreach (int publisher in new[] { 4, 7 })
+                foreach (int fields in new[] { 4, 7 })
                 {
-                    string folder = Path.Combine(root, publisher == 4 ? "intraday" : "m1", map.Name);
+                    string folder = Path.Combine(root, fields == 4 ? "intraday" : "m1", map.Name);
                     // Byte 0 holds the record count and byte 2 the highest file number in use.
                     byte[] buffer = new byte[(records.Count + 1) * 53]; buffer[0] = (byte)records.Count; buffer[2] = map.Used.Count == 0 ? (byte)0 : (byte)map.Used.Max();
                     int pointer = 53;
-                    foreach (Company item in records) WriteMasterBlock(ref buffer, ref pointer, item, publisher, Path.Combine(folder, "F" + item.intradayFileNumber + ".DAT"), CommonFunction.ConvertFloatToMbf4(CommonFunction.DateToSingle(PriceHistory.MarketDay())));
+                    foreach (Company item in records) WriteMasterBlock(ref buffer, ref pointer, item, fields, Path.Combine(folder, "F" + item.intradayFileNumber + ".DAT"), CommonFunction.ConvertFloatToMbf4(CommonFunction.DateToSingle(PriceHistory.MarketDay())));
                     DataFileIO.ReplaceContents(Path.Combine(folder, "MASTER"), buffer);
                 }
             }
@@ -208,8 +208,8 @@ namespace RenneBex.io
             buffer[pointer++] = 0;
             buffer[pointer++] = 0;
 
-            byte[] bytesSymbole = CommonFunction.FillString(company.symbol, 16, 32);
-            Array.Copy(bytesSymbole, 0, buffer, pointer, 16);
+            byte[] bytesSymbol = CommonFunction.FillString(company.symbol, 16, 32);
+            Array.Copy(bytesSymbol, 0, buffer, pointer, 16);
             pointer += 16;
             buffer[pointer++] = 0;
             buffer[pointer++] = 0;
@@ -227,19 +227,19 @@ namespace RenneBex.io
             {
                 // The first date is read just after the header record, and the last from the start
                 // of the final record, e.g. with 7 fields a 112-byte file gives offsets 28 and 84.
-                byte[] bytesOYstart = CommonFunction.readBytesFromFiles(filePath, 4, numberOfFields * 4);
-                byte[] bytesOYstart1 = CommonFunction.readBytesFromFiles(filePath, 4, (int)(len - (numberOfFields * 4)));
+                byte[] bytesFirstDate = CommonFunction.readBytesFromFiles(filePath, 4, numberOfFields * 4);
+                byte[] bytesLastDate = CommonFunction.readBytesFromFiles(filePath, 4, (int)(len - (numberOfFields * 4)));
 
-                Array.Copy(bytesOYstart, 0, buffer, pointer, 4);
+                Array.Copy(bytesFirstDate, 0, buffer, pointer, 4);
                 pointer += 4;
-                Array.Copy(bytesOYstart1, 0, buffer, pointer, 4);
+                Array.Copy(bytesLastDate, 0, buffer, pointer, 4);
                 pointer += 4;
             }
             buffer[pointer++] = 73;
             buffer[pointer++] = 0;
             buffer[pointer++] = 0;
 
-            Array.Copy(bytesSymbole, 0, buffer, pointer, 16 - 2);
+            Array.Copy(bytesSymbol, 0, buffer, pointer, 16 - 2);
             pointer += 16 - 2;
             buffer[pointer++] = 0;
             buffer[pointer++] = 42;

@@ -61,22 +61,22 @@ namespace RenneBex.io
                 company.eodfileNumber = number;
             }
 
-            byte[] num = new byte[(companies.Count + 1) * 150];
+            byte[] buffer = new byte[(companies.Count + 1) * 150];
             // The record count is stored little-endian at bytes 10 and 11; the checks above keep
             // it under 65536.
-            num[10] = (byte)(companies.Count); num[11] = (byte)(companies.Count >> 8);
-            int poiter;
+            buffer[10] = (byte)(companies.Count); buffer[11] = (byte)(companies.Count >> 8);
+            int pointer;
             for (int i = 0; i < companies.Count; i++)
             {
                 Company item = companies[i];
-                poiter = (i + 1) * 150;
-                num[poiter] = 1;
-                Array.Copy(CommonFunction.FillString(item.symbol, 15, 32), 0, num, poiter + 1, 15);
-                Array.Copy(CommonFunction.FillString(item.company, 46, 32), 0, num, poiter + 16, 46);
-                num[poiter + 62] = 68;
-                num[poiter + 65] = (byte)(item.eodfileNumber);
-                num[poiter + 66] = (byte)(item.eodfileNumber >> 8);
-                num[poiter + 70] = 127;
+                pointer = (i + 1) * 150;
+                buffer[pointer] = 1;
+                Array.Copy(CommonFunction.FillString(item.symbol, 15, 32), 0, buffer, pointer + 1, 15);
+                Array.Copy(CommonFunction.FillString(item.company, 46, 32), 0, buffer, pointer + 16, 46);
+                buffer[pointer + 62] = 68;
+                buffer[pointer + 65] = (byte)(item.eodfileNumber);
+                buffer[pointer + 66] = (byte)(item.eodfileNumber >> 8);
+                buffer[pointer + 70] = 127;
                 int Datestart = int.Parse(PriceHistory.MarketDay().ToString("yyyyMMdd"));
                 int Datelast = Datestart; string dataFile = System.IO.Path.Combine(folder, "F" + item.eodfileNumber + ".MWD");
                 if (System.IO.File.Exists(dataFile))
@@ -89,13 +89,13 @@ namespace RenneBex.io
                 byte[] bytesDstart = CommonFunction.IntDateToByte(Datestart);
                 byte[] bytesDlast = CommonFunction.IntDateToByte(Datelast);
                 foreach (int field in new[] { 80, 104, 112 })
-                    Array.Copy(bytesDstart, 0, num, poiter + field, 4);
+                    Array.Copy(bytesDstart, 0, buffer, pointer + field, 4);
                 // Offset 84 gets only the first three bytes of the start date.
-                Array.Copy(bytesDstart, 0, num, poiter + 84, 3);
+                Array.Copy(bytesDstart, 0, buffer, pointer + 84, 3);
                 foreach (int field in new[] { 108, 116 })
-                    Array.Copy(bytesDlast, 0, num, poiter + field, 4);
+                    Array.Copy(bytesDlast, 0, buffer, pointer + field, 4);
             }//end for
-            DataFileIO.ReplaceContents(Path.Combine(folder, "XMASTER"), num);
+            DataFileIO.ReplaceContents(Path.Combine(folder, "XMASTER"), buffer);
         }//end writeXMaster
     }
 }

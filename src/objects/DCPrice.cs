@@ -6,13 +6,13 @@ namespace RenneBex.objects
     class DCPrice
     {
         public float close = 10;
-        public int dateOfLove;
+        public int date;
         public string filePathUrl = "";
         public string eodFilePath = "";
         public bool balance;
-        public DCPrice(int dateOfLove, float close, string filePathUrl)
+        public DCPrice(int date, float close, string filePathUrl)
         {
-            this.dateOfLove = dateOfLove;
+            this.date = date;
             this.close = close;
             this.filePathUrl = filePathUrl;
         }
