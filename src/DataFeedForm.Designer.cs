@@ -66,7 +66,7 @@ namespace RenneBex
             this.folderPathTextBox.Size = new System.Drawing.Size(208, 29);
             this.folderPathTextBox.TabIndex = 3;
             this.folderPathTextBox.Text = "C:\\ami";
-            this.folderPathTextBox.MouseDown += new System.Windows.Forms.MouseEventHandler(this.LoginForm_MouseDown);
+            this.folderPathTextBox.MouseDown += new System.Windows.Forms.MouseEventHandler(this.DataFeedForm_MouseDown);
             this.folderPathTextBox.MouseEnter += new System.EventHandler(this.folderPathTextBox_MouseHover);
             this.folderPathTextBox.MouseHover += new System.EventHandler(this.folderPathTextBox_MouseHover);
             // 
@@ -219,8 +219,8 @@ namespace RenneBex
             this.versionLB1.Size = new System.Drawing.Size(152, 21);
             this.versionLB1.TabIndex = 11;
             this.versionLB1.Text = "marketfeed.example";
-            this.versionLB1.Click += new System.EventHandler(this.label1_Click);
-            this.versionLB1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.LoginForm_MouseDown);
+            this.versionLB1.Click += new System.EventHandler(this.versionLB1_Click);
+            this.versionLB1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.DataFeedForm_MouseDown);
             // 
             // statusLB
             // 
@@ -345,8 +345,8 @@ namespace RenneBex
             this.Name = "DataFeedForm";
             this.Text = "RenneBex";
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.DataFeedForm_FormClosed);
-            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.LoginForm_MouseDown);
-            this.Resize += new System.EventHandler(this.TrayMinimizerForm_Resize);
+            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.DataFeedForm_MouseDown);
+            this.Resize += new System.EventHandler(this.DataFeedForm_Resize);
             this.ResumeLayout(false);
             this.PerformLayout();
 

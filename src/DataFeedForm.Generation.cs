@@ -461,7 +461,7 @@ namespace RenneBex
             startButton.BackgroundImage = global::RenneBex.Properties.Resources.design_mainform_startBT;
         }
 
-        private void TrayMinimizerForm_Resize(object sender, EventArgs e)
+        private void DataFeedForm_Resize(object sender, EventArgs e)
         {
             notifyIcon.BalloonTipTitle = "WELRERIX Live Data";
             notifyIcon.BalloonTipText = "Bạn có thể bật lại WELRERIX  Live Data từ khay hệ thống";

@@ -448,7 +448,7 @@ namespace RenneBex
             System.Diagnostics.Process.Start("https://vendor.example/post/cach-dang-ky-su-dung-va-gia-han-welrerix.html");
         }
 
-        private void label1_Click(object sender, EventArgs e)
+        private void versionLB1_Click(object sender, EventArgs e)
         {
             System.Diagnostics.Process.Start("https://vendor.example/");
         }

@@ -261,7 +261,7 @@ namespace RenneBex
             statusLB.BackColor = Color.Transparent;
             sttIntradayLb.BackColor = Color.Transparent;
             this.selectBT.FlatAppearance.BorderColor = Color.FromArgb(0, 255, 255, 255);
-            getNews();
+            createNewsSlots();
             notiF = new NotiForm("title", "create_at", "link");
 
             Thread newThread = new Thread(getRealTimeNews);
@@ -536,7 +536,7 @@ namespace RenneBex
         /// This creates 20 fixed news slots at a 100-pixel vertical pitch, each with three buttons.
         /// All three share one handler and carry the slot index in Name.
         /// </summary>
-        private void getNews()
+        private void createNewsSlots()
         {
             for (var i = 0; i < 20; i++)
             {
@@ -552,7 +552,7 @@ namespace RenneBex
                 timeNews.Font = new System.Drawing.Font("Microsoft Sans Serif", 8F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
                 timeNews.ForeColor = System.Drawing.SystemColors.ControlDarkDark;
                 timeNews.Location = new System.Drawing.Point(77, 90 + i * 100);
-                // Name holds the slot index, which Title1BT_Click parses back to pick the news
+                // Name holds the slot index, which newsSlot_Click parses back to pick the news
                 // item.
                 timeNews.Name = i + "";
                 timeNews.Size = new System.Drawing.Size(240, 20);
@@ -600,13 +600,13 @@ namespace RenneBex
                 this.newsTitleLabelList.Add(newsTitle);
                 this.newsTimeLabelList.Add(timeNews);
                 this.leftLabelList.Add(leftNews);
-                newsTitle.Click += new System.EventHandler(this.Title1BT_Click);
-                leftNews.Click += new System.EventHandler(this.Title1BT_Click);
-                timeNews.Click += new System.EventHandler(this.Title1BT_Click);
+                newsTitle.Click += new System.EventHandler(this.newsSlot_Click);
+                leftNews.Click += new System.EventHandler(this.newsSlot_Click);
+                timeNews.Click += new System.EventHandler(this.newsSlot_Click);
             }
         }
 
-        private void Title1BT_Click(object sender, EventArgs e)
+        private void newsSlot_Click(object sender, EventArgs e)
         {
             // Clicks on slots beyond the loaded news count are ignored.
             var index = int.Parse(((Button)sender).Name);
@@ -665,7 +665,7 @@ namespace RenneBex
             }
         }
 
-        private void LoginForm_MouseDown(object sender, MouseEventArgs e)
+        private void DataFeedForm_MouseDown(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Left)
             {
