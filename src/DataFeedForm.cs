@@ -175,23 +175,23 @@ namespace RenneBex
             UpdateVersionLabel();
             // CACHE_URL and ENDPOINT_URL must still hold their initial values here, because
             // TextOperation labels these requests by matching their prefix against those fields.
-            var toc = CACHE_URL + "?email=" + getUsername() + "&v=" + LoginForm.version;
-            string toc_result = DownloadString(toc);
+            var cache_url = CACHE_URL + "?email=" + getUsername() + "&v=" + LoginForm.version;
+            string cache_result = DownloadString(cache_url);
             // The reply is split on "|" into EOD, intraday, MetaStock and M1 archive URLs, in that
             // order. When the download fails, DownloadString returns an empty string, which splits
             // into one part, so the check below throws instead of indexing past the end.
-            var toc_sp = toc_result.Split(new string[] { "|" }, StringSplitOptions.None);
-            if (toc_sp.Length < 4)
+            var cache_sp = cache_result.Split(new string[] { "|" }, StringSplitOptions.None);
+            if (cache_sp.Length < 4)
             {
                 io.FeedLog.Warn(
                     "config.invalid",
-                    "operation=config-cache expectedParts=4 actualParts=" + toc_sp.Length);
+                    "operation=config-cache expectedParts=4 actualParts=" + cache_sp.Length);
                 throw new InvalidDataException("Invalid cache configuration; see " + FILE_LOG);
             }
-            EOD_ZIP_URL = toc_sp[0];
-            INTRADAY_ZIP_URL = toc_sp[1];
-            METASTOCK_ZIP_URL = toc_sp[2];
-            M1_ZIP_URL = toc_sp[3];
+            EOD_ZIP_URL = cache_sp[0];
+            INTRADAY_ZIP_URL = cache_sp[1];
+            METASTOCK_ZIP_URL = cache_sp[2];
+            M1_ZIP_URL = cache_sp[3];
 
             var endpoint_url = ENDPOINT_URL + "?email=" + getUsername() + "&v=" + LoginForm.version;
             string endpoint_result = DownloadString(endpoint_url);
@@ -264,18 +264,18 @@ namespace RenneBex
             createNewsSlots();
             notiF = new NotiForm("title", "create_at", "link");
 
-            Thread newThread = new Thread(getRealTimeNews);
-            newThread.IsBackground = true;
-            newThread.Start();
+            Thread newsThread = new Thread(getRealTimeNews);
+            newsThread.IsBackground = true;
+            newsThread.Start();
 
 
             // This timer calls startButton_Click every 30 seconds. The started flag makes only the
             // first call do anything.
-            System.Windows.Forms.Timer newTimer = new System.Windows.Forms.Timer();
-            newTimer.Interval = 30000;
+            System.Windows.Forms.Timer startTimer = new System.Windows.Forms.Timer();
+            startTimer.Interval = 30000;
             // With sender set to the timer, startButton_Click behaves the same as a real click.
-            newTimer.Tick += (s, e) => this.startButton_Click(s, e);
-            newTimer.Start();
+            startTimer.Tick += (s, e) => this.startButton_Click(s, e);
+            startTimer.Start();
         }
         private void UpdateVersionLabel()
         {
